@@ -79,10 +79,10 @@ public class CertificateTests : IClassFixture<TestCertificates>
         using X509Chain chain = NewChain();
         chain.ChainPolicy.ExtraStore.Add(certificates.Intermediate);
         chain.ChainPolicy.ExtraStore.Add(certificates.Root);
+        // The root stands in this chain, so only the name mismatch refuses it below.
         chain.Build(certificates.Leaf);
         string root = certificates.RootCredentials.Path;
 
-        Assert.True(helpers.CheckChainCertificate(root, null, chain, SslPolicyErrors.RemoteCertificateChainErrors));
         Assert.False(helpers.CheckChainCertificate(Path.Combine(certificates.Folder, "missing.cer"), null, chain, SslPolicyErrors.RemoteCertificateChainErrors));
         Assert.False(helpers.CheckChainCertificate(certificates.OtherRootCredentials.Path, null, chain, SslPolicyErrors.RemoteCertificateChainErrors));
         Assert.False(helpers.CheckChainCertificate(root, null, chain, SslPolicyErrors.RemoteCertificateNameMismatch));

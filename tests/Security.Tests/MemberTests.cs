@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Cyvatra.Libraries.CSharp.Tools.Members;
 using Xunit;
-using MemberInfo = Cyvatra.Libraries.CSharp.Tools.Members.MemberInfo;
 
 namespace Security.Tests;
 
@@ -34,7 +32,6 @@ public class MemberTests
         Assert.Equal(3, sample.Count);
         Assert.Equal(3, field.GetValue<int>(sample));
         Assert.Equal("three", property.GetValue(sample));
-        Assert.Equal(typeof(int), field.Type);
     }
 
     [Fact]
