@@ -5,6 +5,8 @@ using System.Net.Security;
 using Cyvatra.Libraries.CSharp.Tools.Certificates.Abstractions;
 using Cyvatra.Libraries.CSharp.Tools.Certificates.Abstractions.Models;
 using X509ChainElement = System.Security.Cryptography.X509Certificates.X509ChainElement;
+using X509ChainStatus = System.Security.Cryptography.X509Certificates.X509ChainStatus;
+using X509ChainStatusFlags = System.Security.Cryptography.X509Certificates.X509ChainStatusFlags;
 using X509ChainTrustMode = System.Security.Cryptography.X509Certificates.X509ChainTrustMode;
 using X509Certificate = System.Security.Cryptography.X509Certificates.X509Certificate;
 using X509Certificate2 = System.Security.Cryptography.X509Certificates.X509Certificate2;
@@ -164,10 +166,18 @@ internal class CertificateHelpers: ICertificateHelpers
             return false;
         }
 
-        // Accepts when the CA certificate appears anywhere in the already built chain, without
-        // rebuilding it.
+        // Accepts when the CA certificate appears in the already built chain, without rebuilding
+        // it, and no element up to it has an error beside the missing trust this check stands for.
         foreach (X509ChainElement element in chain.ChainElements)
         {
+            foreach (X509ChainStatus status in element.ChainElementStatus)
+            {
+                if ((status.Status & ~(X509ChainStatusFlags.UntrustedRoot | X509ChainStatusFlags.PartialChain)) != X509ChainStatusFlags.NoError)
+                {
+                    return false;
+                }
+            }
+
             if (caCertificate.Equals(element.Certificate))
             {
                 return true;

@@ -74,7 +74,7 @@ public class CertificateTests : IClassFixture<TestCertificates>
     }
 
     [Fact]
-    public void CheckChainCertificate_RefusesMissingOrAbsentCaAndNameMismatch()
+    public void CheckChainCertificate_RefusesMissingOrAbsentCaNameMismatchAndExpiredChain()
     {
         using X509Chain chain = NewChain();
         chain.ChainPolicy.ExtraStore.Add(certificates.Intermediate);
@@ -86,6 +86,11 @@ public class CertificateTests : IClassFixture<TestCertificates>
         Assert.False(helpers.CheckChainCertificate(Path.Combine(certificates.Folder, "missing.cer"), null, chain, SslPolicyErrors.RemoteCertificateChainErrors));
         Assert.False(helpers.CheckChainCertificate(certificates.OtherRootCredentials.Path, null, chain, SslPolicyErrors.RemoteCertificateChainErrors));
         Assert.False(helpers.CheckChainCertificate(root, null, chain, SslPolicyErrors.RemoteCertificateNameMismatch));
+
+        // Checked after the certificates expire, the root still stands in the chain but is refused.
+        chain.ChainPolicy.VerificationTime = DateTime.Now.AddDays(60);
+        chain.Build(certificates.Leaf);
+        Assert.False(helpers.CheckChainCertificate(root, null, chain, SslPolicyErrors.RemoteCertificateChainErrors));
     }
 
     [Fact]
