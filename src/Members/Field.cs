@@ -4,7 +4,8 @@ using System.Reflection;
 namespace Cyvatra.Libraries.CSharp.Tools.Members;
 
 /// <summary>
-/// Wraps a FieldInfo; every field, including readonly ones, reports itself writable.
+/// Wraps a FieldInfo; every field, readonly instance ones included, reports itself writable, but for
+/// constants and static readonly fields, which reflection cannot set.
 /// </summary>
 internal class Field : WMemberInfo<FieldInfo>
 {
@@ -12,7 +13,7 @@ internal class Field : WMemberInfo<FieldInfo>
     public override Type Type => Member.FieldType;
 
     /// <inheritdoc />
-    public override bool CanWrite => true;
+    public override bool CanWrite => !Member.IsLiteral && !(Member.IsStatic && Member.IsInitOnly);
 
     #region Constructor
 

@@ -141,11 +141,18 @@ public abstract class MemberInfo
         // Fields come first, then properties, each in the order reflection returns them.
         List<MemberInfo> members = new List<MemberInfo>();
 
-        // Only public instance and static fields are returned, and readonly fields are kept even
-        // when needWrite is true.
+        // Only public instance and static fields are returned; needWrite leaves out the ones that
+        // cannot be set, but keeps readonly instance fields.
         foreach (FieldInfo field in type.GetFields())
         {
-            members.Add(Create(field));
+            MemberInfo member = Create(field);
+
+            if (needWrite && !member.CanWrite)
+            {
+                continue;
+            }
+
+            members.Add(member);
         }
 
         foreach (PropertyInfo property in type.GetProperties())

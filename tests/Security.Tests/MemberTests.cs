@@ -11,6 +11,8 @@ public class MemberTests
     public class Sample
     {
         public int Count;
+        public static readonly int Limit = 2;
+        public const int Max = 1;
         public string Name { get; set; }
         public string Label { get; } = "label";
         public string Hidden { set { } }
@@ -44,9 +46,9 @@ public class MemberTests
     }
 
     [Fact]
-    public void CollectMembers_ListsFieldsThenReadableProperties_NeedWriteLeavesGetOnlyOut()
+    public void CollectMembers_ListsFieldsThenReadableProperties_NeedWriteLeavesConstantsAndGetOnlyOut()
     {
-        Assert.Equal(["Count", "Name", "Label"], Names(MemberInfo.CollectMembers(typeof(Sample))));
+        Assert.Equal(["Count", "Limit", "Max", "Name", "Label"], Names(MemberInfo.CollectMembers(typeof(Sample))));
         Assert.Equal(["Count", "Name"], Names(MemberInfo.CollectMembers(typeof(Sample), true)));
     }
 
@@ -56,7 +58,7 @@ public class MemberTests
         IEnumerable<MemberInfo> members = MembersCache.Members<Sample>();
         IEnumerable<MemberInfo> writable = MembersCache.WritableMembers<Sample>();
 
-        Assert.Equal(["Count", "Name", "Label"], Names(members));
+        Assert.Equal(["Count", "Limit", "Max", "Name", "Label"], Names(members));
         Assert.Equal(["Count", "Name"], Names(writable));
         Assert.Same(members, MembersCache.Members(typeof(Sample)));
         Assert.Same(writable, MembersCache.WritableMembers(typeof(Sample)));
