@@ -89,8 +89,7 @@ public abstract class MemberInfo
     {
         // Throws InvalidCastException when the value is null, because a null never matches the
         // type pattern, even for reference or nullable TCast.
-        object value = null;
-        value = GetValue(instance);
+        object value = GetValue(instance);
 
         if (value is TCast result)
         {
