@@ -46,18 +46,13 @@ internal class CertificateHelpers: ICertificateHelpers
             return null;
         }
 
-        X509Certificate2 result;
         // A whitespace-only password is treated as no password.
         if (!string.IsNullOrWhiteSpace(password))
         {
-            result = new X509Certificate2(path, password);
-        }
-        else
-        {
-            result = new X509Certificate2(path);
+            return new X509Certificate2(path, password);
         }
 
-        return result;
+        return new X509Certificate2(path);
     }
 
     /// <inheritdoc />
@@ -68,9 +63,7 @@ internal class CertificateHelpers: ICertificateHelpers
             throw new ArgumentNullException(nameof(credentials));
         }
         
-        X509Certificate2 result = self.LoadCertificate(credentials.Path, credentials.Password);
-
-        return result;
+        return self.LoadCertificate(credentials.Path, credentials.Password);
     }
     
     /// <inheritdoc />
